@@ -127,6 +127,29 @@ namespace FolderToSharepointCopier.Tests
         }
 
         [Fact]
+        public void CopiaElFicheroRenombrado()
+        {
+            File.WriteAllText(Path.Combine(copiado, "a.txt"), "a");
+            Inicia(copiado, "http://localhost/Documentos");
+            EsperaEntrada("Lo ficheros se copiaran");
+            //File.Move de Mono enlaza y borra; mv renombra
+            Ejecuta("mv", "Copiado/a.txt Copiado/b.txt").WaitForExit();
+            EsperaEntrada("Fichero renombrado " + Path.Combine(copiado, "b.txt"));
+            Espera(() => File.Exists(Path.Combine(library, "b.txt")), "b.txt");
+        }
+
+        [Fact]
+        public void PausaYContinua()
+        {
+            Inicia(copiado, "http://localhost/Documentos");
+            EsperaEntrada("Lo ficheros se copiaran");
+            Senal("USR1");
+            EsperaEntrada("FolderToSharepoint service Paused");
+            Senal("USR2");
+            EsperaEntrada("FolderToSharepoint service Continue");
+        }
+
+        [Fact]
         public void RegistraLosErrores()
         {
             Inicia("", "sinhttp");

@@ -175,6 +175,8 @@ namespace FolderToSharepointCopier
             // 
             this.fsWatcher.EnableRaisingEvents = true;
             this.fsWatcher.Changed += new System.IO.FileSystemEventHandler(this.fsWatcher_Changed);
+            this.fsWatcher.Created += new System.IO.FileSystemEventHandler(this.fsWatcher_Changed);
+            this.fsWatcher.Renamed += new System.IO.RenamedEventHandler(this.fsWatcher_Changed);
             // 
             // evtLog
             // 
@@ -183,6 +185,7 @@ namespace FolderToSharepointCopier
             // Service1
             // 
             this.ServiceName = "Service1";
+            this.CanPauseAndContinue = true;
             ((System.ComponentModel.ISupportInitialize)(this.fsWatcher)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.evtLog)).EndInit();
         }
