@@ -1,5 +1,6 @@
 //Sustituto sencillo de un sitio de SharePoint en http://localhost/ (puerto 80), que no se puede tener aqui.
-//Su argumento es una carpeta cuyas subcarpetas son las document libraries.
+//Su argumento es una carpeta cuyas subcarpetas son las document libraries; un segundo argumento opcional da
+//otra direccion del sitio (por ejemplo http://localhost:8080/sites/equipo/), a la que son relativas las rutas.
 //GET / devuelve sus nombres, uno por linea; PUT /<library>/<fichero>?overwrite=<True|False> guarda el fichero
 //en <carpeta>/<library>/<fichero>. Una library desconocida da 404 y un fichero existente sin Overwrite da 409.
 namespace SharePointServer
@@ -14,19 +15,20 @@ namespace SharePointServer
         static void Main(string[] args)
         {
             HttpListener listener = new HttpListener();
-            listener.Prefixes.Add("http://localhost:80/");
+            string sitio = args.Length > 1 ? args[1] : "http://localhost:80/";
+            listener.Prefixes.Add(sitio);
             listener.Start();
             while (true)
             {
                 HttpListenerContext ctx = listener.GetContext();
-                Atiende(ctx.Request, ctx.Response, args[0]);
+                Atiende(ctx.Request, ctx.Response, args[0], new Uri(sitio).AbsolutePath.Length);
                 ctx.Response.Close();
             }
         }
 
-        static void Atiende(HttpListenerRequest request, HttpListenerResponse response, string raiz)
+        static void Atiende(HttpListenerRequest request, HttpListenerResponse response, string raiz, int inicio)
         {
-            string[] partes = request.RawUrl.Split('?');
+            string[] partes = request.RawUrl.Substring(inicio).Split('?');
             string[] ruta = partes[0].Trim('/').Split('/').Select(System.Uri.UnescapeDataString).ToArray();
             if (request.HttpMethod != "PUT")
             {

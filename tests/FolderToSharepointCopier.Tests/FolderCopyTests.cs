@@ -27,18 +27,25 @@ namespace FolderToSharepointCopier.Tests
             {
                 File.Copy(Path.Combine(bin, fichero), Path.Combine(dir, fichero));
             }
-            servidor = Ejecuta("mono", String.Format("\"{0}\" \"{1}\"", Path.Combine(bin, "SharePointServer.exe"), Path.Combine(dir, "Sitio")));
+            servidor = Sitio(library, "http://localhost:80/");
+        }
+
+        //Arranca el sustituto del sitio, en la direccion dada, con la carpeta de la library, y espera a que responda
+        private Process Sitio(string carpeta, string url)
+        {
+            Process sitio = Ejecuta("mono", String.Format("\"{0}\" \"{1}\" {2}", Path.Combine(bin, "SharePointServer.exe"), Path.GetDirectoryName(carpeta), url));
             Espera(() =>
             {
                 try
                 {
-                    return new WebClient().DownloadString("http://localhost/") == "Documentos";
+                    return new WebClient().DownloadString(url) == Path.GetFileName(carpeta);
                 }
                 catch (WebException)
                 {
                     return false;
                 }
             }, "el sitio");
+            return sitio;
         }
 
         public void Dispose()
@@ -123,6 +130,22 @@ namespace FolderToSharepointCopier.Tests
                 File.WriteAllText(Path.Combine(copiado, "informe ñá.txt"), contenido);
                 string copia = Path.Combine(library, "informe ñá.txt");
                 Espera(() => File.Exists(copia) && File.ReadAllText(copia) == contenido, contenido);
+            }
+
+            //Una library con espacio en un sitio con su puerto y su ruta
+            Para();
+            string otra = Directory.CreateDirectory(Path.Combine(dir, "Equipo", "Mis Documentos")).FullName;
+            Process equipo = Sitio(otra, "http://localhost:8080/sites/equipo/");
+            try
+            {
+                Inicia(copiado, "http://localhost:8080/sites/equipo/Mis Documentos");
+                EsperaEntrada("Lo ficheros se copiaran");
+                File.WriteAllText(Path.Combine(copiado, "a.txt"), "a");
+                Espera(() => File.Exists(Path.Combine(otra, "a.txt")), "Mis Documentos");
+            }
+            finally
+            {
+                equipo.Kill();
             }
         }
 

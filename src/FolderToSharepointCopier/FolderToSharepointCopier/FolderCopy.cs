@@ -114,14 +114,14 @@ namespace FolderToSharepointCopier
         {
             try
             {
-                using (ClientContext ctx = new ClientContext("http://" + UrlDocumentLibrarySharepoint.Host))
+                using (ClientContext ctx = new ClientContext(new Uri(new Uri(UrlDocumentLibrarySharepoint.AbsoluteUri.TrimEnd('/')), ".").AbsoluteUri))
                 {
                     FolderCollection folders = ctx.Web.Folders;
                     ctx.Load(folders);
                     ctx.ExecuteQuery();
                     //Busca la carpeta de la document library indicada en la ruta
                     List<Folder> lstFolders = folders.ToList();
-                    var searchfolder = lstFolders.Where(folder => folder.Name == UrlDocumentLibrarySharepoint.PathAndQuery.Replace("/", ""));
+                    var searchfolder = lstFolders.Where(folder => folder.Name == Uri.UnescapeDataString(UrlDocumentLibrarySharepoint.Segments.Last().Replace("/", "")));
                     Folder dltestfolder = searchfolder.FirstOrDefault();
 
                     var fileName = Path.GetFileName(ruta);
