@@ -17,11 +17,12 @@ namespace SharePointServer
             HttpListener listener = new HttpListener();
             string sitio = args.Length > 1 ? args[1] : "http://localhost:80/";
             listener.Prefixes.Add(sitio);
+            int inicio = new Uri(sitio).AbsolutePath.Length;
             listener.Start();
             while (true)
             {
                 HttpListenerContext ctx = listener.GetContext();
-                Atiende(ctx.Request, ctx.Response, args[0], new Uri(sitio).AbsolutePath.Length);
+                Atiende(ctx.Request, ctx.Response, args[0], inicio);
                 ctx.Response.Close();
             }
         }
