@@ -122,7 +122,7 @@ namespace FolderToSharepointCopier
                     //Busca la carpeta de la document library indicada en la ruta
                     List<Folder> lstFolders = folders.ToList();
                     var searchfolder = lstFolders.Where(folder => folder.Name == Uri.UnescapeDataString(UrlDocumentLibrarySharepoint.Segments.Last().Replace("/", "")));
-                    Folder dltestfolder = searchfolder.FirstOrDefault();
+                    Folder dlFolder = searchfolder.FirstOrDefault();
 
                     var fileName = Path.GetFileName(ruta);
                     //Convertimos el fichero en un bytearray
@@ -138,7 +138,7 @@ namespace FolderToSharepointCopier
                     newFile.Url = fileName;
 
                     //Añadimos el fichero a la document library
-                    dltestfolder.Files.Add(newFile);
+                    dlFolder.Files.Add(newFile);
                     ctx.ExecuteQuery();
                 }
             }
